@@ -120,7 +120,7 @@ namespace SolraRo
                     string message = string.Format("{0}{1:0.0} m", RadiusPrefix, radius);
                     HoeContent.ToolInfo selectedTool;
                     if (HoeContent.TryGetTool(selected, out selectedTool)
-                        && selectedTool.Kind == HoeContent.Kind.Level
+                        && selectedTool.Kind == HoeContent.Kind.Brush
                         && selectedTool.Reach > selectedTool.Core + 0.01f)
                     {
                         message += string.Format(" (smoothed edge to {0:0.0} m)",

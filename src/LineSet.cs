@@ -46,7 +46,7 @@ namespace SolraRo
 
         /// <param name="polylines">World-space points per strip. Y is snapped to the ground (+8 cm) each call,
         /// except with followGround=false, which keeps the Y the point was given with (+8 cm).</param>
-        public void Show(IList<List<Vector3>> polylines, Color color, bool followGround)
+        public void Show(IList<List<Vector3>> polylines, Color color, bool followGround = true)
         {
             if (!EnsureMaterial())
             {

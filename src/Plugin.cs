@@ -46,7 +46,7 @@ namespace SolraRo
         private void OnDestroy()
         {
             // Removes only the patches made under this mod's id.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(Guid);
         }
     }
 }

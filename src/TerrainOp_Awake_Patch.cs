@@ -70,7 +70,7 @@ namespace SolraRo
                     // The capture reaches 1 m past the operation radius.
                     UndoHistory.Push(TerrainEditor.Capture(origin, inner + 1f));
                     Vector3 rotation = settings.m_rotation ? __instance.transform.forward : Vector3.zero;
-                    foreach (TerrainComp comp in TerrainEditor.Compilers(origin, inner, tilled: true))
+                    foreach (TerrainComp comp in TerrainEditor.Compilers(origin, inner, create: true))
                     {
                         // Compilers that are not writable are left untouched.
                         if (TerrainEditor.Writable(comp))
