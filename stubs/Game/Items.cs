@@ -7,7 +7,7 @@ using UnityEngine;
 
 public class Skills
 {
-    public enum SkillType { None, Pickaxes, WoodCutting, Farming }
+    public enum SkillType { None, Farming }
 }
 
 [Serializable]
@@ -19,11 +19,6 @@ public class Attack
 public class ItemDrop : MonoBehaviour
 {
     public ItemData m_itemData = new ItemData();
-
-    private void Awake()
-    {
-        if (ObjectDB.instance) m_itemData.m_dropPrefab = ObjectDB.instance.GetItemPrefab(Utils.GetPrefabName(gameObject));
-    }
 
     public void SetStack(int amount) => m_itemData.m_stack = amount;
 

@@ -9,7 +9,7 @@ public class Player : Character
 {
     public static Player m_localPlayer;
 
-    public enum PlacementStatus { Valid, Invalid, BlockedbyPlayer, NoBuildZone, PrivateZone, MoreSpace, NoTeleportArea, ExtensionMissingStation, WrongBiome, NeedCultivated, NotInDungeon }
+    public enum PlacementStatus { Valid, Invalid, PrivateZone, MoreSpace, NeedCultivated }
 
     public GameObject m_placementGhost;
     public PlacementStatus m_placementStatus;
