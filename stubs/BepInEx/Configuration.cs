@@ -61,7 +61,7 @@ namespace BepInEx.Configuration
             get => _value;
             set
             {
-                _value = Description.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
+                Load(value);
                 _file.Save();
             }
         }

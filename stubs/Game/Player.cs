@@ -131,7 +131,7 @@ public class Player : Character
                 : m_placementStatus == PlacementStatus.MoreSpace ? "Needs more space" : "Invalid placement");
             return false;
         }
-        if (piece.m_resources.Any(r => r.m_resItem && m_inventory.CountItems(r.m_resItem.m_itemData.m_shared.m_name) < r.m_amount))
+        if (!HaveRequirements(piece.m_resources))
         {
             Message(MessageHud.MessageType.Center, "Missing requirements");
             return false;
@@ -144,11 +144,20 @@ public class Player : Character
             return false;
         }
         PlacePiece(piece);
-        foreach (Piece.Requirement r in piece.m_resources.Where(r => r.m_resItem))
-            m_inventory.RemoveItem(r.m_resItem.m_itemData.m_shared.m_name, r.m_amount);
+        ConsumeResources(piece.m_resources);
         m_stamina -= stamina;
         if (tool.m_shared.m_useDurability) tool.m_durability -= tool.m_shared.m_useDurabilityDrain;
         return true;
+    }
+
+    /// <summary>Whether the inventory holds every resource, for a piece or a recipe.</summary>
+    public bool HaveRequirements(Piece.Requirement[] resources) =>
+        resources.All(r => !r.m_resItem || m_inventory.CountItems(r.m_resItem.m_itemData.m_shared.m_name) >= r.m_amount);
+
+    public void ConsumeResources(Piece.Requirement[] resources)
+    {
+        foreach (Piece.Requirement r in resources.Where(r => r.m_resItem))
+            m_inventory.RemoveItem(r.m_resItem.m_itemData.m_shared.m_name, r.m_amount);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -142,14 +142,12 @@ public sealed class GameSession : IDisposable
     private void Craft(string name)
     {
         Recipe recipe = ObjectDB.instance.m_recipes.Find(r => r.m_item && r.m_item.name == name);
-        Inventory inv = Player.GetInventory();
         if (recipe == null) _out.WriteLine($"No recipe for {name}");
-        else if (recipe.m_resources.Any(r => inv.CountItems(r.m_resItem.m_itemData.m_shared.m_name) < r.m_amount))
-            _out.WriteLine($"Missing requirements for {name}");
+        else if (!Player.HaveRequirements(recipe.m_resources)) _out.WriteLine($"Missing requirements for {name}");
         else
         {
-            foreach (Piece.Requirement r in recipe.m_resources) inv.RemoveItem(r.m_resItem.m_itemData.m_shared.m_name, r.m_amount);
-            inv.AddItem(recipe.m_item.gameObject, recipe.m_amount);
+            Player.ConsumeResources(recipe.m_resources);
+            Player.GetInventory().AddItem(recipe.m_item.gameObject, recipe.m_amount);
             _out.WriteLine($"Crafted {recipe.m_item.m_itemData.m_shared.m_name} at the {(recipe.m_craftingStation ? recipe.m_craftingStation.m_name : "hand")}");
         }
     }
