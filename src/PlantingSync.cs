@@ -53,7 +53,7 @@ namespace SolraRo
         /// <summary>Merge new cultivator plant pieces into the hoe's menu.</summary>
         public static void Sync(Player player)
         {
-            if (!HoeConfig.EnablePlanting.Value || !ObjectDB.instance)
+            if (!ObjectDB.instance)
             {
                 return;
             }
@@ -103,8 +103,9 @@ namespace SolraRo
                     }
                 }
 
-                // The Contains check keeps repeated merges from adding a piece twice.
-                if (!hoeTable.m_pieces.Contains(piecePrefab))
+                // The Contains check keeps repeated merges from adding a piece twice; with planting
+                // off the names are still recorded, but no piece goes on the hoe.
+                if (HoeConfig.EnablePlanting.Value && !hoeTable.m_pieces.Contains(piecePrefab))
                 {
                     hoeTable.m_pieces.Add(piecePrefab);
                     added++;

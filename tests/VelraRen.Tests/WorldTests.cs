@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace VelraRen.Tests;
@@ -8,6 +10,22 @@ public class WorldTests
     [Fact]
     public void ClearAreaRemovesWildClutterKeepsTheRestAndCountsWards()
     {
+        // With planting off the crops are still known, so they stay, and the hoe gets no plant piece.
+        using (var unplanted = new Game("[5 - Planting]\nEnable Planting = false\n[7 - Clearing and Rocks (restart required)]\nEnable Clear Area Tool = true\n"))
+        {
+            // The tests share one load of the mod; a new launch of the game would know no plant names yet.
+            var planting = AppDomain.CurrentDomain.GetAssemblies().Single(a => a.GetName().Name == "VelraRen").GetType("SolraRo.Planting");
+            foreach (string known in new[] { "PlantPieceNames", "RadiusByName" })
+            {
+                object names = planting.GetField(known, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                names.GetType().GetMethod("Clear").Invoke(names, null);
+            }
+            string crops = unplanted.Play(Game.Hoe + "console spawn Pickable_Carrot 20 21\nconsole spawn Pickable_Turnip 19 20\n" +
+                                          "console spawn Beech1 20 20\npieces\nselect VUH_ClearArea\naim 20 20\nclick\nframe 8");
+            Assert.Contains("[TopLeft] Cleared 1 object\n", crops);
+            Assert.DoesNotContain("sapling_carrot", crops);
+            Assert.DoesNotContain("planting pieces", crops);
+        }
         using var game = new Game("[7 - Clearing and Rocks (restart required)]\nEnable Clear Area Tool = true\n");
         game.Play(Game.Hoe + "console spawn guard_stone 30 20\n" +
                   "console spawn Beech1 20 20\nconsole spawn beech_log 21 20\nconsole spawn rock4_forest 18 20\nconsole spawn Bush01 22.5 20\n" +
