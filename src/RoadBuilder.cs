@@ -197,7 +197,10 @@ internal static class RoadBuilder
             var scale = hm.m_scale;
             var zero = hm.transform.position;
             var half = tc.m_width / 2;
-            var paintOff = (tc.m_width + 1) / 2;
+            // The paint grid can be one cell narrower than the height grid: its own row width, and
+            // its cells centred on the tile.
+            var paintW = Mathf.RoundToInt(Mathf.Sqrt(tc.m_paintMask.Length));
+            var paintOff = (paintW - 1) / 2f;
             var dirty = false;
 
             for (var iz = 0; iz < verts; iz++)
@@ -233,11 +236,13 @@ internal static class RoadBuilder
                         dirty = true;
                     }
 
-                    // The paint mask can be shorter than the height grid, so the index is bounded
-                    // by its length.
-                    if (paint.HasValue && i < tc.m_paintMask.Length)
+                    // The paint grid can be shorter than the height grid, so its cells are bounded
+                    // by its width and indexed by its rows.
+                    if (paint.HasValue && ix < paintW && iz < paintW)
                     {
-                        // Paint runs through the vertex centers offset by half a vertex
+                        i = iz * paintW + ix;
+                        // Paint runs through the cell centres, half a vertex off where the grid is
+                        // one cell narrower
                         var v = new Vector3(zero.x + (ix - paintOff) * scale, 0f, zero.z + (iz - paintOff) * scale);
                         // Paint covers only the road width, not the shoulder.
                         if (v.x >= min.x - w && v.x <= max.x + w && v.z >= min.z - w && v.z <= max.z + w &&

@@ -84,7 +84,7 @@ internal static class Rocks
         var piece = go.GetComponent<Piece>();
         if (!piece) piece = go.AddComponent<Piece>();
         piece.m_groundPiece = false;
-        piece.m_groundOnly = true;
+        piece.m_groundOnly = false;
         piece.m_clipGround = true;
         piece.m_canRotate = true;
         piece.m_canBeRemoved = true;

@@ -172,7 +172,9 @@ internal static class TerrainEditor
     private static List<int> Indices(TerrainComp tc, Vector3 center, float radius, bool paint)
     {
         var hm = tc.m_hmap;
-        var verts = tc.m_width + 1;
+        // The paint grid can be one cell narrower than the height grid, so its rows are as wide as
+        // its own square.
+        var verts = paint ? Mathf.RoundToInt(Mathf.Sqrt(tc.m_paintMask.Length)) : tc.m_width + 1;
         var count = paint ? tc.m_paintMask.Length : tc.m_modifiedHeight.Length;
         int cx, cz;
         if (paint) hm.WorldToVertexMask(center, out cx, out cz);

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace VelraRen.Tests;
@@ -78,6 +79,12 @@ public class TerrainTests
         Assert.Equal(made, game.Ground("22 20"));
         Assert.Contains("Undone. 1 left", game.Play("key LeftAlt+Z\nframe 8"));
         Assert.Equal(edited, game.Ground("22 20"));
+        // In the game a tile's paint grid is one cell narrower than its heights: the 3 m reset clears the paint around the aim and no more.
+        TerrainComp tile = Heightmap.FindHeightmap(UnityEngine.Vector3.zero).GetComponent<TerrainComp>();
+        (tile.m_modifiedPaint, tile.m_paintMask) = (Enumerable.Repeat(true, 64 * 64).ToArray(), new UnityEngine.Color[64 * 64]);
+        game.Play("aim 0 0\nclick");
+        for (int i = 0; i < 64 * 64; i++)
+            Assert.Equal((i % 64 - 32) * (i % 64 - 32) + (i / 64 - 32) * (i / 64 - 32) > 9, tile.m_modifiedPaint[i]);
     }
 
     [Fact]
