@@ -197,9 +197,8 @@ internal static class RoadBuilder
             var scale = hm.m_scale;
             var zero = hm.transform.position;
             var half = tc.m_width / 2;
-            // The paint grid can be one cell narrower than the height grid: its own row width, and
-            // its cells centred on the tile.
-            var paintW = Mathf.RoundToInt(Mathf.Sqrt(tc.m_paintMask.Length));
+            // The paint grid has its own row width, and its cells are centred on the tile.
+            var paintW = TerrainEditor.PaintWidth(tc);
             var paintOff = (paintW - 1) / 2f;
             var dirty = false;
 

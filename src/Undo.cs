@@ -168,13 +168,17 @@ internal static class TerrainEditor
         tc.m_hmap.Poke(true, false);
     }
 
+    /// <summary>
+    /// The paint grid can be one cell narrower than the height grid, so its rows are as wide as
+    /// its own square.
+    /// </summary>
+    internal static int PaintWidth(TerrainComp tc) => Mathf.RoundToInt(Mathf.Sqrt(tc.m_paintMask.Length));
+
     /// <summary>The vertices whose centers fall inside a circle around the point.</summary>
     private static List<int> Indices(TerrainComp tc, Vector3 center, float radius, bool paint)
     {
         var hm = tc.m_hmap;
-        // The paint grid can be one cell narrower than the height grid, so its rows are as wide as
-        // its own square.
-        var verts = paint ? Mathf.RoundToInt(Mathf.Sqrt(tc.m_paintMask.Length)) : tc.m_width + 1;
+        var verts = paint ? PaintWidth(tc) : tc.m_width + 1;
         var count = paint ? tc.m_paintMask.Length : tc.m_modifiedHeight.Length;
         int cx, cz;
         if (paint) hm.WorldToVertexMask(center, out cx, out cz);
