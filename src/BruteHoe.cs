@@ -16,7 +16,7 @@ namespace SolraRo
                 return;
             }
 
-            GameObject hoe = ObjectDB.instance?.GetItemPrefab("VUH_Hoe");
+            GameObject hoe = ObjectDB.instance?.GetItemPrefab(HoeContent.HoeName);
             // Skipped when the hoe is already a drop, so a second Start on the same list adds no
             // second entry.
             if (!hoe || __instance.m_drops.Any(drop => drop.m_prefab == hoe))
@@ -58,7 +58,7 @@ namespace SolraRo
                 return;
             }
 
-            GameObject prefab = ObjectDB.instance?.GetItemPrefab("VUH_Hoe");
+            GameObject prefab = ObjectDB.instance?.GetItemPrefab(HoeContent.HoeName);
             if (!prefab)
             {
                 return;

@@ -109,7 +109,7 @@ namespace SolraRo
             {
                 // One failure stops the remaining steps, but whatever was already added stays
                 // added.
-                Jotunn.Logger.LogError($"Could not create the {"VelraRen"}: {ex}");
+                Jotunn.Logger.LogError($"Could not create the {Plugin.ModName}: {ex}");
             }
             finally
             {

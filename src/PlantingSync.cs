@@ -58,7 +58,7 @@ namespace SolraRo
                 return;
             }
 
-            PieceTable hoeTable = BuildTable("VUH_Hoe");
+            PieceTable hoeTable = BuildTable(HoeContent.HoeName);
             PieceTable plantTable = BuildTable("Cultivator");
             if (!hoeTable || !plantTable)
             {
@@ -147,7 +147,7 @@ namespace SolraRo
         {
             PieceTable table = __instance.m_buildPieces;
             if (!table || !HoeContent.IsHoldingHoe(__instance)
-                || Utils.GetPrefabName(table.gameObject) != "_VUH_HoePieceTable")
+                || Utils.GetPrefabName(table.gameObject) != HoeContent.TableName)
             {
                 return;
             }
