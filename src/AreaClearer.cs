@@ -85,7 +85,7 @@ namespace SolraRo
             if (go.GetComponent<Pickable>())
             {
                 // A pickable with a grow radius is a crop and is kept.
-                return !Planting.TryGetGrowRadius(Utils.GetPrefabName(go), out float growRadius);
+                return !Planting.TryGetGrowRadius(Utils.GetPrefabName(go), out _);
             }
             // Only these wild kinds are cleared; anything not listed here stays.
             return go.GetComponent<TreeBase>() || go.GetComponent<TreeLog>() || go.GetComponent<MineRock>()

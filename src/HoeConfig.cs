@@ -58,7 +58,7 @@ namespace SolraRo
             // the default cost of 2, radius 3 gives 2, radius 6 gives 2 × 2² = 8, radius 4.5 gives
             // 4.5 and rounds up to 5, and radius 1 gives 0.22 and rounds up to 1. Max keeps the
             // floor of one Stone for any radius small enough to make the product tiny.
-            return UnityEngine.Mathf.Max(1, UnityEngine.Mathf.CeilToInt(baseCost * scale * scale - 0.0001f));
+            return Mathf.Max(1, Mathf.CeilToInt(baseCost * scale * scale - 0.0001f));
         }
 
         // --- 3 - Undo ---------------------------------------------------------
@@ -204,11 +204,11 @@ namespace SolraRo
         {
             // Sorting the pair first keeps Clamp sensible when Min Radius is set above Max Radius:
             // values of 10 and 4 still give a 4 to 10 range.
-            float min = UnityEngine.Mathf.Min(MinRadius.Value, MaxRadius.Value);
-            float max = UnityEngine.Mathf.Max(MinRadius.Value, MaxRadius.Value);
+            float min = Mathf.Min(MinRadius.Value, MaxRadius.Value);
+            float max = Mathf.Max(MinRadius.Value, MaxRadius.Value);
             // Rounding to hundredths stops repeated steps from drifting, so ten steps of 0.1 from
             // 3 land on 4 rather than a value a hair off.
-            BrushRadius.Value = UnityEngine.Mathf.Round(UnityEngine.Mathf.Clamp(value, min, max) * 100f) / 100f;
+            BrushRadius.Value = Mathf.Round(Mathf.Clamp(value, min, max) * 100f) / 100f;
         }
     }
 }

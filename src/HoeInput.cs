@@ -118,8 +118,7 @@ namespace SolraRo
                     // Example: brush 2 m and a level tool with Reach 1.5 show "Brush radius: 2.0 m
                     // (smoothed edge to 3.0 m)".
                     string message = string.Format("{0}{1:0.0} m", RadiusPrefix, radius);
-                    HoeContent.ToolInfo selectedTool;
-                    if (HoeContent.TryGetTool(selected, out selectedTool)
+                    if (HoeContent.TryGetTool(selected, out HoeContent.ToolInfo selectedTool)
                         && selectedTool.Kind == HoeContent.Kind.Brush
                         && selectedTool.Reach > selectedTool.Core + 0.01f)
                     {
@@ -128,8 +127,7 @@ namespace SolraRo
                     }
                     if (HoeContent.IsRaise(selected))
                     {
-                        int cost = HoeConfig.RaiseCost(radius);
-                        message += string.Format(", {0} Stone", cost);
+                        message += string.Format(", {0} Stone", HoeConfig.RaiseCost(radius));
                     }
                     RadiusMessage(message);
                 }

@@ -137,7 +137,7 @@ namespace SolraRo
             // Half a metre in front of the player and one metre up.
             Vector3 dropPoint = player.transform.position
                 + player.transform.forward * 0.5f + Vector3.up;
-            ItemDrop dropped = UnityEngine.Object.Instantiate(
+            ItemDrop dropped = Object.Instantiate(
                 itemPrefab, dropPoint, Quaternion.identity).GetComponent<ItemDrop>();
             if (dropped)
             {

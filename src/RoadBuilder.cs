@@ -77,7 +77,7 @@ internal static class RoadBuilder
 
         Points.Add(point);
         HoeInput.Message(Points.Count == 1
-            ? $"Road started. Click more points, then click the last one again to build"
+            ? "Road started. Click more points, then click the last one again to build"
             : $"Point {Points.Count} added. Click it again to build");
         return false;
     }

@@ -84,7 +84,7 @@ namespace SolraRo
                 case HoeContent.Kind.Road:
                     // The stone piece of a road plan: nothing of its own to do.
                     __instance.OnPlaced();
-                    UnityEngine.Object.Destroy(__instance.gameObject);
+                    Object.Destroy(__instance.gameObject);
                     return false;
             }
         }
