@@ -80,18 +80,18 @@ namespace SolraRo
             FindCrops(target, HoeConfig.GridSearchRadius.Value + myRadius + 2f, ghost);
 
             // The grid's reference crop: the nearest one around the cursor.
-            int about = Nearest(target, -1, HoeConfig.GridSearchRadius.Value);
+            int referenceIndex = Nearest(target, -1, HoeConfig.GridSearchRadius.Value);
             Vector3 axis = Vector3.right;
             float spacing = myRadius + myExtent + extraSpacing;
-            if (about >= 0)
+            if (referenceIndex >= 0)
             {
-                Crop reference = Crops[about];
+                Crop reference = Crops[referenceIndex];
                 // The reference footprint is never taken below DefaultExtent, so a crop that isn't
                 // a growing plant (extent 0) still counts as having a body.
                 spacing = Gap(myRadius, myExtent, reference.Radius, Mathf.Max(reference.Extent, DefaultExtent)) + extraSpacing;
 
                 // Its nearest neighbour gives the direction the rows run in.
-                int second = Nearest(reference.Pos, about, spacing * 2.5f);
+                int second = Nearest(reference.Pos, referenceIndex, spacing * 2.5f);
                 if (second >= 0)
                 {
                     Vector3 awayFromCenter = Crops[second].Pos - reference.Pos;
@@ -122,29 +122,29 @@ namespace SolraRo
             }
 
             // Re-check the soil at the snapped position, then the spacing to the crops around it.
-            var fPlantStatus = Player.PlacementStatus.Valid;
-            var fPiece = ghost.GetComponent<Piece>();
-            if (fPiece && fPiece.m_cultivatedGroundOnly)
+            var plantStatus = Player.PlacementStatus.Valid;
+            var piece = ghost.GetComponent<Piece>();
+            if (piece && piece.m_cultivatedGroundOnly)
             {
-                var hmBelow = Heightmap.FindHeightmap(target);
-                if (!hmBelow || !hmBelow.IsCultivated(target))
+                var heightmap = Heightmap.FindHeightmap(target);
+                if (!heightmap || !heightmap.IsCultivated(target))
                 {
-                    fPlantStatus = Player.PlacementStatus.NeedCultivated;
+                    plantStatus = Player.PlacementStatus.NeedCultivated;
                 }
             }
 
             // Crowding is checked only when the soil is fine, so NeedCultivated takes priority
             // over MoreSpace.
-            if (fPlantStatus == Player.PlacementStatus.Valid && Crowded(target, myRadius, myExtent))
+            if (plantStatus == Player.PlacementStatus.Valid && Crowded(target, myRadius, myExtent))
             {
-                fPlantStatus = Player.PlacementStatus.MoreSpace;
+                plantStatus = Player.PlacementStatus.MoreSpace;
             }
 
-            player.m_placementStatus = fPlantStatus;
-            player.SetPlacementGhostValid(fPlantStatus == Player.PlacementStatus.Valid);
+            player.m_placementStatus = plantStatus;
+            player.SetPlacementGhostValid(plantStatus == Player.PlacementStatus.Valid);
 
             // The grid only means something next to crops.
-            if (HoeConfig.ShowGridLines.Value && about >= 0)
+            if (HoeConfig.ShowGridLines.Value && referenceIndex >= 0)
             {
                 GridLines.Show(target, axis, spacing, HoeConfig.GridLineCells.Value);
             }

@@ -153,11 +153,11 @@ internal static class RoadBuilder
             return false;
         }
 
-        var w = HoeConfig.BrushRadius.Value;
+        var halfWidth = HoeConfig.BrushRadius.Value;
         var shoulder = HoeConfig.RoadShoulder.Value;
         // Edits reach the road half-width plus the shoulder; e.g. radius 2 and shoulder 1.5 give
         // 3.5 m.
-        var blendR = w + shoulder;
+        var blendR = halfWidth + shoulder;
 
         // Every sample is checked at the full blend radius before anything is edited, so a ward
         // never leaves a half-built road.
@@ -195,7 +195,7 @@ internal static class RoadBuilder
             var hm = tc.m_hmap;
             var verts = tc.m_width + 1;
             var scale = hm.m_scale;
-            var zero = hm.transform.position;
+            var origin = hm.transform.position;
             var half = tc.m_width / 2;
             // The paint grid has its own row width, and its cells are centred on the tile.
             var paintW = TerrainEditor.PaintWidth(tc);
@@ -208,7 +208,7 @@ internal static class RoadBuilder
                     var i = iz * verts + ix;
                     // Height vertices sit at half-width offsets around the tile origin; y stays 0
                     // because Nearest only measures horizontally.
-                    var p = new Vector3(zero.x + (ix - half) * scale, 0f, zero.z + (iz - half) * scale);
+                    var p = new Vector3(origin.x + (ix - half) * scale, 0f, origin.z + (iz - half) * scale);
                     // The cheap box test skips most vertices before Nearest scans the whole line.
                     if (p.x >= min.x - blendR && p.x <= max.x + blendR &&
                         p.z >= min.z - blendR && p.z <= max.z + blendR &&
@@ -216,13 +216,13 @@ internal static class RoadBuilder
                     {
                         var current = hm.GetHeight(ix, iz);
                         // Full strength on the road, then a smoothstep fade to zero across the
-                        // shoulder; e.g. w 2, shoulder 2 and d 3 give t 0.5 and blend 0.5. The Max
+                        // shoulder; e.g. halfWidth 2, shoulder 2 and d 3 give t 0.5 and blend 0.5. The Max
                         // keeps a zero shoulder from dividing by zero.
-                        var blend = d <= w ? 1f :
-                            Mathf.Lerp(1f, 0f, Smooth((d - w) / Mathf.Max(shoulder, 0.01f)));
+                        var blend = d <= halfWidth ? 1f :
+                            Mathf.Lerp(1f, 0f, Smooth((d - halfWidth) / Mathf.Max(shoulder, 0.01f)));
                         // Line heights are world heights; the heightmap works relative to its own
                         // origin.
-                        var target = Mathf.Lerp(current, h - zero.y, blend);
+                        var target = Mathf.Lerp(current, h - origin.y, blend);
                         // Level plus smooth is the vertex's current offset; adding the height
                         // change gives the total offset wanted.
                         var want = tc.m_levelDelta[i] + tc.m_smoothDelta[i] + (target - current);
@@ -241,11 +241,12 @@ internal static class RoadBuilder
                     {
                         i = iz * paintW + ix;
                         // Paint runs through the cell centres, half a vertex off where the grid is
-                        // one cell narrower
-                        var v = new Vector3(zero.x + (ix - paintOff) * scale, 0f, zero.z + (iz - paintOff) * scale);
+                        // one cell narrower.
+                        var v = new Vector3(origin.x + (ix - paintOff) * scale, 0f, origin.z + (iz - paintOff) * scale);
                         // Paint covers only the road width, not the shoulder.
-                        if (v.x >= min.x - w && v.x <= max.x + w && v.z >= min.z - w && v.z <= max.z + w &&
-                            Nearest(plan.Center, v, out var pd, out _) && pd <= w)
+                        if (v.x >= min.x - halfWidth && v.x <= max.x + halfWidth &&
+                            v.z >= min.z - halfWidth && v.z <= max.z + halfWidth &&
+                            Nearest(plan.Center, v, out var pd, out _) && pd <= halfWidth)
                         {
                             tc.m_paintMask[i] = paint.Value;
                             tc.m_modifiedPaint[i] = true;

@@ -69,9 +69,9 @@ internal static class Rocks
         foreach (var d in go.GetComponentsInChildren<DropOnDestroyed>(true)) Object.DestroyImmediate(d);
         foreach (var h in go.GetComponentsInChildren<HoverText>(true)) Object.DestroyImmediate(h);
 
-        var zn = go.GetComponent<ZNetView>();
-        if (!zn) zn = go.AddComponent<ZNetView>();
-        zn.m_persistent = true;
+        var nview = go.GetComponent<ZNetView>();
+        if (!nview) nview = go.AddComponent<ZNetView>();
+        nview.m_persistent = true;
 
         var size = Size(go);
         // No visible mesh was measured, so the clone is destroyed and not counted as made.

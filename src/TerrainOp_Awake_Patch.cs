@@ -66,11 +66,11 @@ namespace SolraRo
 
                 default:
                 {
-                    float inner = settings.GetRadius();
+                    float operationRadius = settings.GetRadius();
                     // The capture reaches 1 m past the operation radius.
-                    UndoHistory.Push(TerrainEditor.Capture(origin, inner + 1f));
+                    UndoHistory.Push(TerrainEditor.Capture(origin, operationRadius + 1f));
                     Vector3 rotation = settings.m_rotation ? __instance.transform.forward : Vector3.zero;
-                    foreach (TerrainComp comp in TerrainEditor.Compilers(origin, inner, create: true))
+                    foreach (TerrainComp comp in TerrainEditor.Compilers(origin, operationRadius, create: true))
                     {
                         // Compilers that are not writable are left untouched.
                         if (TerrainEditor.Writable(comp))
